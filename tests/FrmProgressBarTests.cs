@@ -60,15 +60,18 @@ namespace TaskBarEx.Tests
         [Fact]
         public void RunShowsTheJobsProgressAndEndsAtMaximum()
         {
+            bool endedWhileJobRan = false;
             dialog.SetMinMaxProgressBar(0, 100);
             dialog.Run(() =>
             {
                 dialog.ReportProgress(40, "first", "at forty");
                 Assert.True(dataSeen.Wait(Bound));
                 dialog.ReportProgress(100, "last", "done");
+                endedWhileJobRan = ended.Wait(Bound);
             }, Finish);
 
             AssertEndedOnce();
+            Assert.True(endedWhileJobRan);
             Assert.Equal("Title", dialog.Text);
             Assert.Equal(100, dialog.GetProgressBar().Value);
             Assert.Equal("done", LabelText(dialog));
