@@ -249,7 +249,7 @@ namespace TaskBarEx
         /// </summary>
         private SharedMemory.Dados shMem = null;
         private int TimerInterval = 100;
-        private object Semaforo = new object();
+        private static object Semaforo = new object();
 
         public ProgrBar(string TaskName, int timerInterval)
         {
@@ -270,13 +270,14 @@ namespace TaskBarEx
         public bool IsRunning()
         {
             if (SharedMemory.LstDados == null) return false;
-            SharedMemory.Dados m = SharedMemory.LstDados.Find(x => x.Name == TaskName);
+            SharedMemory.Dados m;
+            lock (Semaforo) m = SharedMemory.LstDados.Find(x => x.Name == TaskName);
             if (m != null) return true;
             else return false;
         }
         public SharedMemory.Dados FindTask()
         {
-            return SharedMemory.LstDados.Find(x => x.Name == TaskName);
+            lock (Semaforo) return SharedMemory.LstDados.Find(x => x.Name == TaskName);
             
         }
         /// <summary>
@@ -307,7 +308,7 @@ namespace TaskBarEx
             if (IsRunning()) throw new Exception("A tarefa está a correr");
             shMem = new SharedMemory.Dados();
             shMem.Name = TaskName;
-            SharedMemory.LstDados.Add(shMem);
+            lock (Semaforo) SharedMemory.LstDados.Add(shMem);
             tkSrc = new CancellationTokenSource();
             var token = tkSrc.Token;
             Task<string> ArtificialTask = Task<string>.Factory.StartNew(() =>
@@ -323,13 +324,15 @@ namespace TaskBarEx
                 }
                 catch (Exception ex)
                 {
-                    // Exceptions become the task's string result instead of faulting the task; the
-                    // dialog only sees the entry vanish.
+                    // The error becomes the entry's message and the entry stays listed as on
+                    // success, so the dialog shows it on its label before it closes.
+                    shMem.Mensagem = "Error: " + ex.Message;
+                    Thread.Sleep(TimerInterval + 100);
                     return "Error: " + ex.Message;
                 }
                 finally
                 {
-                    SharedMemory.LstDados.Remove(shMem);
+                    lock (Semaforo) SharedMemory.LstDados.Remove(shMem);
                 }
             },
             token);
@@ -379,7 +382,7 @@ namespace TaskBarEx
             }
             if(shMem != null)
             {
-                SharedMemory.LstDados.Remove(shMem);
+                lock (Semaforo) SharedMemory.LstDados.Remove(shMem);
                 shMem = null;
             }
         }

@@ -94,6 +94,7 @@ namespace TaskBarEx.Tests
 
             AssertEndedOnce();
             Assert.Equal(30, dialog.GetProgressBar().Value);
+            Assert.Equal(throws ? "Error: job failed" : "partway", LabelText(dialog));
         }
 
         [Fact]
