@@ -25,6 +25,16 @@ namespace TaskBarEx.Tests
         private readonly ManualResetEventSlim ended = new ManualResetEventSlim();
         private int endings;
 
+        /// <summary>
+        /// The stand-in timer ticks on its own thread from the dialog's constructor on. One job run
+        /// up front does the slow first host lookup and task start-up, so under load the first tick
+        /// still comes after Run has made its ProgrBar.
+        /// </summary>
+        static FrmProgressBarTests()
+        {
+            new ProgrBar(Guid.NewGuid().ToString(), 100).RunTask(() => { });
+        }
+
         public FrmProgressBarTests()
         {
             dialog = NewDialog(Guid.NewGuid().ToString());
