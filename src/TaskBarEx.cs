@@ -310,8 +310,7 @@ namespace TaskBarEx
             shMem.Name = TaskName;
             lock (Semaforo) SharedMemory.LstDados.Add(shMem);
             tkSrc = new CancellationTokenSource();
-            var token = tkSrc.Token;
-            Task<string> ArtificialTask = Task<string>.Factory.StartNew(() =>
+            Task<string>.Factory.StartNew(() =>
             {
                 try
                 {
@@ -335,7 +334,7 @@ namespace TaskBarEx
                     lock (Semaforo) SharedMemory.LstDados.Remove(shMem);
                 }
             },
-            token);
+            tkSrc.Token);
         }
 
         /// <summary>
