@@ -113,7 +113,7 @@ namespace TaskBarEx
         public void Run(Action task, Action finishTask)
         {
             Terminou = finishTask;
-            pb = new ProgrBar(TaskName, 100);
+            pb = new ProgrBar(TaskName, Timer1.Interval);
             pb.RunTask(task);
         }
 
@@ -315,9 +315,9 @@ namespace TaskBarEx
                 try
                 {
                     Tarefa.Invoke();
-                    // Keeps the entry listed for TimerInterval plus 100 ms (200 ms with the 100
-                    // passed by Run), so the timer can read the final value before the entry
-                    // disappears.
+                    // Keeps the entry listed for TimerInterval plus 100 ms (200 ms with the dialog's
+                    // 100 ms interval passed by Run), so the timer can read the final value before
+                    // the entry disappears.
                     Thread.Sleep(TimerInterval + 100);
                     return "Success!";
                 }
