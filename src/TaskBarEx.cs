@@ -294,7 +294,7 @@ namespace TaskBarEx
                 if (addr.AddressFamily == AddressFamily.InterNetwork)
                     localaddr = addr;
             }
-                if (localaddr == null) return "";
+            if (localaddr == null) return "";
             else return localaddr.ToString();
         }
 
